@@ -80,7 +80,7 @@ namespace LineSimulation
                 var line = g as Line;
 
                 //设置画笔的线条颜色
-                if (g != null)
+                if (line != null)
                 {
                     line.OnRender(dc, IsOccupied ? OccupyPen : DefaultPen);
                 }

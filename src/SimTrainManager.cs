@@ -98,7 +98,7 @@ namespace LineSimulation
             /// </summary>
             private void ReleaseLast()
             {
-                if (lastNode_.NodeDevice is RailSwitch preRs && curNode_.NodeDevice is RailSwitch curRs)
+                if (lastNode_ != curNode_ && lastNode_.NodeDevice is RailSwitch preRs && curNode_.NodeDevice is RailSwitch curRs)
                 {
                     if (preRs.SectionID == curRs.SectionID)
                     {

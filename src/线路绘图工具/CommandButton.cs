@@ -1,0 +1,6 @@
+namespace 线路绘图工具
+{
+    public class CommandButton : GraphicElement
+    {
+    }
+}
