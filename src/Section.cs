@@ -115,12 +115,11 @@ namespace LineSimulation
             }
 
             //去除没有和其他贯通的XBalise
-            foreach (var xb in XBalises)
+            foreach (var xb in XBalises.ToArray())
             {
                 if (xb.UpwardBalises.Count == 0 && xb.DownwardBalises.Count == 0)
                 {
                     XBalises.Remove(xb);
-                    break;
                 }
             }
 

@@ -94,7 +94,7 @@ namespace LineSimulation
 
             /// <summary>
             /// Two switch nodes sharing a SectionID are one occupied section, so moving between
-            /// them must not clear it.
+            /// them hands the train on to the current switch without clearing it.
             /// </summary>
             private void ReleaseLast()
             {
@@ -102,6 +102,8 @@ namespace LineSimulation
                 {
                     if (preRs.SectionID == curRs.SectionID)
                     {
+                        preRs.SetOccupy(false, trainID_);
+                        curRs.SetOccupy(true, trainID_);
                         return;
                     } 
                 }
@@ -110,16 +112,26 @@ namespace LineSimulation
 
             /// <summary>
             /// Stopping on a node boundary releases the previous node after one second on the UI
-            /// dispatcher, since occupancy is drawn by WPF elements.
+            /// dispatcher, since occupancy is drawn by WPF elements; not if a tick has released
+            /// it meanwhile.
             /// </summary>
             internal void SetSpeed(Int16 speed)
             {
                 if (bMoving_ && speed == 0 && curNode_ != lastNode_)
+                {
+                    TopolotyNode stopNode = lastNode_;
                     _ = Task.Run(async () =>
                       {
                           await Task.Delay(1000);
-                          window_.Dispatcher.Invoke(new Action(ReleaseLast));
+                          window_.Dispatcher.Invoke(new Action(() =>
+                          {
+                              if (lastNode_ == stopNode)
+                              {
+                                  ReleaseLast();
+                              }
+                          }));
                       });
+                }
 
                 bMoving_ = speed != 0;
                 // Positive speed moves right, negative moves left; the sign comes from the UInt16
