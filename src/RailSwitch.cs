@@ -204,13 +204,9 @@ namespace LineSimulation
 
             // Both position lines start at the end of the stem's first line and end at the start
             // of the first line of each leg; SectionIndexList must hold three non-empty lists.
-            normalNail_.Points[0] = reverseNail_.Points[0] 
-                = new System.Windows.Point((graphics_[SectionIndexList[0][0]] as Line).Points[1].X,
-                                            (graphics_[SectionIndexList[0][0]] as Line).Points[1].Y);
-            normalNail_.Points[1] = new System.Windows.Point((graphics_[SectionIndexList[1][0]] as Line).Points[0].X,
-                                            (graphics_[SectionIndexList[1][0]] as Line).Points[0].Y);
-            reverseNail_.Points[1] = new System.Windows.Point((graphics_[SectionIndexList[2][0]] as Line).Points[0].X,
-                                            (graphics_[SectionIndexList[2][0]] as Line).Points[0].Y);
+            normalNail_.Points[0] = reverseNail_.Points[0] = (graphics_[SectionIndexList[0][0]] as Line).Points[1];
+            normalNail_.Points[1] = (graphics_[SectionIndexList[1][0]] as Line).Points[0];
+            reverseNail_.Points[1] = (graphics_[SectionIndexList[2][0]] as Line).Points[0];
         }
 
         /// <summary>

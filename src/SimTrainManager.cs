@@ -478,7 +478,7 @@ namespace LineSimulation
 
         private void SetTrainSpeed(BinaryReader pkg, int trainID)
         {
-            int speed = (pkg.ReadUInt16());
+            int speed = pkg.ReadUInt16();
 
  
 

@@ -47,7 +47,7 @@ namespace LineSimulation
 
             GraphicElement ele = elements_.Elements.Find(element =>
                 element is IOccupy ?
-                (element as IOccupy).SectionName == deviceName && (element as Device).StationID == stationID
+                (element as IOccupy).SectionName == deviceName && element.StationID == stationID
                 : false);
 
             return ele as IOccupy;
@@ -211,7 +211,7 @@ namespace LineSimulation
                 if (item is TrackSideDevice)
                 {
                     TrackSideDevice device = item as TrackSideDevice;
-                    string deviceShowName = (device is IPreName) ? (device as IPreName).FullName : (device as GraphicElement).Name;
+                    string deviceShowName = (device is IPreName) ? (device as IPreName).FullName : device.Name;
                     if (deviceShowName == ioItem.DeviceName && device.ID == ioItem.DeviceID)
                     {
                         if (isInput)
@@ -268,10 +268,10 @@ namespace LineSimulation
 
             SwitchSection newSection = new SwitchSection(); ;
             newSection.Name = ioItem.DeviceName;
-            newSection.StationID = (rs as GraphicElement).StationID;
-            newSection.ID = (rs as Device).ID;
+            newSection.StationID = rs.StationID;
+            newSection.ID = rs.ID;
             newSection.Switches.Add(rs);
-            (rs as RailSwitch).SSection = newSection;
+            rs.SSection = newSection;
             switchSections_.Add(newSection);
         }
     }

@@ -38,7 +38,7 @@ namespace LineSimulation
                 {
                     // The name is compared exactly, so any leading character has to be stripped
                     // beforehand (see RemoveFirstChar).
-                    if (((线路绘图工具.GraphicElement)rt.NodeDevice).Name == sectionName_ && ((线路绘图工具.GraphicElement)rt.NodeDevice).StationID == stationID_)
+                    if (rt.NodeDevice.Name == sectionName_ && rt.NodeDevice.StationID == stationID_)
                     {
                         (rt.NodeDevice as Section).XBalises.Add(this);
                         return true;
