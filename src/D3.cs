@@ -113,8 +113,7 @@ namespace LineSimulation
             
             //区段为null，或者本次丢弃的不是该车次的区段
             bool othTrainUsing = false;
-            // The bound 4 must stay equal to the length of headSections_ and tailSections_.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < tailSections_.Length; i++)
             {
                 if (i == trainID)
                 {

@@ -86,7 +86,7 @@ namespace LineSimulation
                 byte OC = 5;
                 byte CL = 10;
 
-                for (int station = 0; station < 3; station++)
+                for (int station = 0; station < tccSocks_.Length; station++)
                 {
                     BinaryWriter tccPkg = tccSocks_[station].SendBuf;
                     tccPkg.Write((byte)0x03);
