@@ -50,9 +50,9 @@ namespace LineSimulation
             try
             {
                 //车次号
-                int trainNoNum_ = pkg.ReadUInt16();
+                int trainNo = pkg.ReadUInt16();
                 // Both train numbers are read only to advance past them in the packet.
-                int trainID_ = pkg.ReadUInt16();
+                int trainID = pkg.ReadUInt16();
 
                 //车头区段
                 headSecitonName = ReadOldString(pkg);

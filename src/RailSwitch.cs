@@ -57,7 +57,7 @@ namespace LineSimulation
 
         public List<Balise> Balises { get; }
 
-        #region ITrackSideElement接口
+        #region IFlashWarnning接口
         public bool IsFlashing
         {
             get

@@ -27,7 +27,7 @@ namespace LineSimulation
         private IOItem YXJ_OUT;
         private IOItem SUJ_OUT;
 
-        #region ITrackSideElement接口
+        #region IFlashWarnning接口
         public bool IsFlashing
         {
             get

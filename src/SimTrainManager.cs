@@ -359,10 +359,10 @@ namespace LineSimulation
             /// </summary>
             private Balise GetBalise(int i)
             {
-                IBaliseTrack train = curNode_.NodeDevice as IBaliseTrack;
+                IBaliseTrack track = curNode_.NodeDevice as IBaliseTrack;
                 if (i >= 0 && i < GetBaliseCount(curNode_))
                 {
-                    return train.Balises[i];
+                    return track.Balises[i];
                 }
                 else
                 {

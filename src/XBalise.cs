@@ -30,9 +30,9 @@ namespace LineSimulation
         /// Attaches this balise to the first Section whose name and station ID both match. Returns
         /// false and attaches nothing when no node matches.
         /// </summary>
-        internal bool FillSectionInfo(线路绘图工具.StationTopoloty topo_)
+        internal bool FillSectionInfo(线路绘图工具.StationTopoloty topo)
         {
-            foreach (线路绘图工具.TopolotyNode rt in topo_.Nodes)
+            foreach (线路绘图工具.TopolotyNode rt in topo.Nodes)
             {
                 if (rt.NodeDevice is Section)
                 {
