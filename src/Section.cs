@@ -127,9 +127,9 @@ namespace LineSimulation
             {
                 Debug.Print(xb.ToString());
                 //正向包含自己
-                if (xb.ContainsSelf(xb.UpwardBalises)) { Debug.Print("True"); };
+                if (xb.ContainsSelf(xb.UpwardBalises)) { Debug.Print("True"); }
                 //反向包含自己
-                if (xb.ContainsSelf(xb.DownwardBalises)) { Debug.Print("True"); };
+                if (xb.ContainsSelf(xb.DownwardBalises)) { Debug.Print("True"); }
             }
             Debug.WriteLine("");
         }

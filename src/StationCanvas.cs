@@ -36,7 +36,7 @@ namespace LineSimulation
             if (manager_ != null)
             {
                 DispatcherTimer timer = new DispatcherTimer();
-                timer.Interval = TimeSpan.FromSeconds(seconds); ;
+                timer.Interval = TimeSpan.FromSeconds(seconds);
                 timer.Tick += (manager_.TrainTimer_Elapsed);
                 timer.Start();
             }
@@ -266,7 +266,7 @@ namespace LineSimulation
                 }
             }
 
-            SwitchSection newSection = new SwitchSection(); ;
+            SwitchSection newSection = new SwitchSection();
             newSection.Name = ioItem.DeviceName;
             newSection.StationID = rs.StationID;
             newSection.ID = rs.ID;
